@@ -13,6 +13,32 @@ internal sealed partial class ItemIdList
     private IntPtr m_Value;
     private IntPtr m_Size;
 
+    public IntPtr GetHandle()
+    {
+        return m_Value;
+    }
+
+    /// <summary>
+    /// Number of items (CIDA.cidl)
+    /// </summary>
+    public int GetCount()
+    {
+        return Marshal.ReadInt32(m_Value);
+    }
+
+    public IntPtr GetParentFolder()
+    {
+        return GetItem(0);
+    }
+
+    /// <summary>
+    /// Id list at CIDA.aoffset[index]: 0 is the parent folder, 1..count the items
+    /// </summary>
+    public IntPtr GetItem(int index)
+    {
+        return IntPtr.Add(m_Value, Marshal.ReadInt32(m_Value, sizeof(uint) * (index + 1)));
+    }
+
     public static explicit operator IntPtr(ItemIdList pidl)
     {
         return pidl.m_Value;
@@ -36,6 +62,16 @@ internal sealed partial class PidlHandle : IDisposable
     public PidlHandle(IntPtr value)
     {
         pidl = value;
+    }
+
+    public bool IsNull()
+    {
+        return IntPtr.Zero.Equals(pidl);
+    }
+
+    public IntPtr GetPidl()
+    {
+        return pidl;
     }
 
     /// <summary>

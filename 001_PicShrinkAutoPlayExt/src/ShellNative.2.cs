@@ -38,5 +38,10 @@ internal static partial class ShellNative
     [DllImport("shell32.dll", EntryPoint = "DragQueryFileW", ExactSpelling = true, CharSet = CharSet.Unicode)]
     public static extern uint DragQueryFile(IntPtr hDrop, uint iFile, [Out] StringBuilder filename, uint cch);
 
-    private static Guid IID_IShellFolder = Guid.Empty;
+    private static Guid IID_IShellFolder = typeof(IShellFolder).GUID;
+
+    public static Guid GetShellFolderIid()
+    {
+        return IID_IShellFolder;
+    }
 }

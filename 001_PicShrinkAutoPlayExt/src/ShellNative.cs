@@ -145,4 +145,29 @@ internal static partial class ShellNative
         void HeapMinimize();
 
     }
+
+    /// <summary>
+    /// Enumeration flags for IShellFolder.EnumObjects
+    /// </summary>
+    [Flags]
+    internal enum SHCONTF : uint
+    {
+    }
+
+    /// <summary>
+    /// Attribute flags for IShellFolder.GetAttributesOf
+    /// </summary>
+    [Flags]
+    internal enum SFGAO : uint
+    {
+    }
+
+    /// <summary>
+    /// Display name flags for IShellFolder.GetDisplayNameOf and SetNameOf
+    /// </summary>
+    [Flags]
+    internal enum SHGDN : uint
+    {
+        SHGDN_FORPARSING = 0x8000
+    }
 }

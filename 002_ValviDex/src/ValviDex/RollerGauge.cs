@@ -179,7 +179,7 @@ namespace ValviDex
 		public override string ToString()
 		{
 			StringBuilder stringBuilder = new StringBuilder(base.ToString());
-			stringBuilder.Append("Minimum: ").Append(Minimum);
+			stringBuilder.Append(", Minimum: ").Append(Minimum);
 			stringBuilder.Append(", Maximum: ").Append(Maximum);
 			return stringBuilder.ToString();
 		}

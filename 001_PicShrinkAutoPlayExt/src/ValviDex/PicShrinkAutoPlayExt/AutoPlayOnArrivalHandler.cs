@@ -197,13 +197,13 @@ namespace ValviDex.PicShrinkAutoPlayExt
 
 
             //create appid key
-            classKey = HKLM.OpenSubKey(Constants.ClassesClsidKey);
-            RegistryKey appidKey = classKey.OpenSubKey(Constants.AppIdKey, true);
+            classKey = HKLM.CreateSubKey(Constants.ClassesClsidKey);
+            RegistryKey appidKey = classKey.CreateSubKey(Constants.AppIdKey);
             appidKey.SetValue("AppId", string.Empty);
             appidKey.Close();
 
             RegistryKey shellExt =
-                classKey.OpenSubKey(Constants.HandlerClassesKey, true);
+                classKey.CreateSubKey(Constants.HandlerClassesKey);
             RegistryKey handlerAppidKey = shellExt.CreateSubKey("AppId");
 
 
