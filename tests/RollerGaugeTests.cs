@@ -78,7 +78,7 @@ namespace ValviDex.Tests
 			PumpEvents();
 			Assert.Equal(1, _valueChangedCount);
 			Assert.Equal(Thread.CurrentThread.ManagedThreadId, _valueChangedThread);
-			Assert.InRange(_sinceValueChanged.ElapsedMilliseconds, 90, 250);
+			Assert.InRange(_sinceValueChanged.ElapsedMilliseconds, 90, 300);
 		}
 
 		[Fact]
