@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using Microsoft.Win32;
 using ValviDex.PicShrinkAutoPlayExt;
+using ValviDex.PicShrinkAutoPlayExt.Example;
 using Xunit;
 
 namespace ValviDex.Tests
@@ -23,7 +24,7 @@ namespace ValviDex.Tests
         [Fact]
         public void RegisterWritesTheKeysAndUnregisterRemovesThem()
         {
-            Invoke(typeof(ComRegisterFunctionAttribute));
+            Program.InvokeMarked(typeof(ComRegisterFunctionAttribute));
 
             using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"Software\Classes\CLSID\{88EDF076-AE3B-4249-9315-31EE418AE00D}"))
             {
@@ -39,7 +40,7 @@ namespace ValviDex.Tests
             Assert.Equal("Shrink Pictures in this folder",
                 Registry.LocalMachine.OpenSubKey(@"Software\Classes\CLSID\Software\Classes\AutoPlayOnArrivalHandler\AppId").GetValue("Title"));
 
-            Invoke(typeof(ComUnregisterFunctionAttribute));
+            Program.InvokeMarked(typeof(ComUnregisterFunctionAttribute));
 
             Assert.Null(Registry.ClassesRoot.OpenSubKey(@"Software\Classes\CLSID\{88EDF076-AE3B-4249-9315-31EE418AE00D}"));
             Assert.Null(Registry.ClassesRoot.OpenSubKey(@"Directory\Background\shell\PicShrinkAutoPlayExt.AutoPlayOnArrivalHandler"));
@@ -98,17 +99,6 @@ namespace ValviDex.Tests
             Marshal.Release(unknown);
             Assert.Equal(DV_E_FORMATETC, result);
             Assert.False(data.GetDataCalled);
-        }
-
-        /// <summary>
-        /// Calls the handler's method marked with the attribute, as regasm does.
-        /// </summary>
-        private static void Invoke(Type attribute)
-        {
-            typeof(AutoPlayOnArrivalHandler)
-                .GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
-                .Single(method => method.IsDefined(attribute, false))
-                .Invoke(null, new object[] { @"HKEY_CLASSES_ROOT\CLSID\{88EDF076-AE3B-4249-9315-31EE418AE00D}" });
         }
 
         /// <summary>

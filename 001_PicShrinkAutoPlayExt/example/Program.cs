@@ -44,7 +44,7 @@ namespace ValviDex.PicShrinkAutoPlayExt.Example
         /// <summary>
         /// Calls the static methods marked with the attribute, as regasm does, with the class's CLSID key.
         /// </summary>
-        private static void InvokeMarked(Type attribute)
+        internal static void InvokeMarked(Type attribute)
         {
             foreach (Type type in typeof(AutoPlayOnArrivalHandler).Assembly.GetTypes())
             {
