@@ -1,7 +1,8 @@
 /*
- * Stand-in for the two Windows functions that PicShrinkAutoPlayExt's handler calls: user32's
- * RegisterClipboardFormatW and shell32's DragQueryFileW. ShellStubs.targets builds it with gcc into
- * libshellstubs.so, and PicShrinkAutoPlayExt.dll.config maps user32.dll and shell32.dll to it under Mono.
+ * Stand-in for the Windows functions that PicShrinkAutoPlayExt's handler calls: user32's
+ * RegisterClipboardFormatW, shell32's DragQueryFileW and ole32's ReleaseStgMedium. ShellStubs.targets builds
+ * it with gcc into libshellstubs.so, and PicShrinkAutoPlayExt.dll.config maps user32.dll, shell32.dll and
+ * ole32.dll to it under Mono.
  */
 #include <stdint.h>
 #include <stdlib.h>
@@ -16,6 +17,15 @@ typedef struct
 	int32_t x, y;
 	int32_t fNC, fWide;
 } DROPFILES;
+
+/* A storage medium as Mono marshals ComTypes.STGMEDIUM: the object that releases it, if any, then its TYMED
+ * and its handle (Windows puts that object last). */
+typedef struct
+{
+	void **pUnkForRelease;
+	uint32_t tymed;
+	void *handle;
+} STGMEDIUM;
 
 static WCHAR **registered_formats;
 static unsigned int registered_count;
@@ -84,4 +94,14 @@ unsigned int DragQueryFileW(const void *hDrop, unsigned int iFile, WCHAR *lpszFi
 		lpszFile[i] = name_char(names, start + i, drop->fWide);
 	lpszFile[length] = 0;
 	return length;
+}
+
+/* An HGLOBAL (Mono's AllocHGlobal is malloc) is freed, unless an object releases the medium: then its
+ * IUnknown::Release, the third entry of its vtable, is called. */
+void ReleaseStgMedium(STGMEDIUM *medium)
+{
+	if (medium->pUnkForRelease)
+		((unsigned long (*)(void *))((void **)*medium->pUnkForRelease)[2])(medium->pUnkForRelease);
+	else if (medium->tymed == 1)
+		free(medium->handle);
 }

@@ -53,14 +53,28 @@ namespace ValviDex.Tests
         {
             ShellNative.IDropTarget target = new AutoPlayOnArrivalHandler();
             ShellNative.DropPoint point = new ShellNative.DropPoint(0, 0);
-            UInt64 effect = 0;
+            UInt32 effect = 0;
             Assert.Equal(0, target.DragEnter(IntPtr.Zero, 0, point, ref effect));
-            Assert.Equal(1UL, effect);
+            Assert.Equal(1U, effect);
             effect = 0;
             Assert.Equal(0, target.DragOver(0, point, ref effect));
-            Assert.Equal(1UL, effect);
+            Assert.Equal(1U, effect);
             Assert.Equal(0, target.DragLeave());
+
+            // Explorer calls through the vtable, the POINTL as one 64-bit value and a 32-bit effect; DragOver follows
+            // IUnknown's three and DragEnter
+            IntPtr unknown = Marshal.GetComInterfaceForObject(target, typeof(ShellNative.IDropTarget));
+            DragOverCall dragOver = (DragOverCall)Marshal.GetDelegateForFunctionPointer(
+                Marshal.ReadIntPtr(Marshal.ReadIntPtr(unknown), 4 * IntPtr.Size), typeof(DragOverCall));
+            IntPtr cell = Marshal.AllocHGlobal(8);
+            Marshal.WriteInt64(cell, -1);
+            Assert.Equal(0, dragOver(unknown, 0, 0, cell));
+            Assert.Equal(new[] { 1, -1 }, new[] { Marshal.ReadInt32(cell), Marshal.ReadInt32(cell, 4) });
+            Marshal.FreeHGlobal(cell);
+            Marshal.Release(unknown);
         }
+
+        private delegate int DragOverCall(IntPtr self, UInt32 keyState, Int64 point, IntPtr effect);
 
         [Fact]
         public void DropStartsTheRunnerWithContextScriptAndTheFiles()
@@ -92,7 +106,7 @@ namespace ValviDex.Tests
             ShellNative.IDropTarget target = new AutoPlayOnArrivalHandler();
             NoHDropDataObject data = new NoHDropDataObject();
             IntPtr unknown = Marshal.GetIUnknownForObject(data);
-            UInt64 effect = 0;
+            UInt32 effect = 0;
 
             int result = target.Drop(unknown, 0, new ShellNative.DropPoint(0, 0), ref effect);
 

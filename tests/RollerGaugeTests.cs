@@ -65,6 +65,11 @@ namespace ValviDex.Tests
 			Assert.Throws<ArgumentOutOfRangeException>(() => _rollerGauge.Value = 61);
 			Assert.Throws<ArgumentOutOfRangeException>(() => _rollerGauge.Value = 59);
 			Assert.Equal(60, _rollerGauge.Value);
+			// A drag keeps to the range too: the top gives Maximum and the bottom Minimum
+			Mouse("OnMouseDown", MouseButtons.Left, 65, 15);
+			Assert.Equal(60, _rollerGauge.Value);
+			Mouse("OnMouseMove", MouseButtons.Left, 65, 115);
+			Assert.Equal(60, _rollerGauge.Value);
 		}
 
 		[Fact]
@@ -86,8 +91,8 @@ namespace ValviDex.Tests
 		{
 			Mouse("OnMouseDown", MouseButtons.Left, 65, 115);
 			Assert.Equal(0, _rollerGauge.Value);
-			// x, y and the value: above the centre, below, the left half's top and bottom, level on the right
-			foreach (int[] move in new[] { new[] { 65, 20, 100 }, new[] { 70, 128, 0 }, new[] { 5, 60, 100 }, new[] { 5, 70, 0 }, new[] { 125, 65, 50 } })
+			// x, y and the value: above the centre, on it, below, the left half's top and bottom, level on the right
+			foreach (int[] move in new[] { new[] { 65, 20, 100 }, new[] { 65, 65, 100 }, new[] { 70, 128, 0 }, new[] { 5, 60, 100 }, new[] { 5, 70, 0 }, new[] { 125, 65, 50 } })
 			{
 				Mouse("OnMouseMove", MouseButtons.Left, move[0], move[1]);
 				Assert.Equal(move[2], _rollerGauge.Value);

@@ -63,7 +63,7 @@ namespace ValviDex.PicShrinkAutoPlayExt.Example
         {
             ShellNative.IDropTarget target = new AutoPlayOnArrivalHandler();
             ShellNative.DropPoint point = new ShellNative.DropPoint(0, 0);
-            UInt64 effect = 0;
+            UInt32 effect = 0;
             IntPtr dataObject = Marshal.GetIUnknownForObject(new HDropDataObject(files));
             try
             {

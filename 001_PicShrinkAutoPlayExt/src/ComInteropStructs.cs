@@ -128,14 +128,14 @@ internal static partial class ShellNative
 
 	internal struct DropPoint
 	{
-		public DropPoint(long x, long y)
+		public DropPoint(int x, int y)
 		{
 			X = x;
 			Y = y;
 		}
 
-		public Int64 X;
-		public Int64 Y;
+		public Int32 X;
+		public Int32 Y;
 
 		public override string ToString()
 		{

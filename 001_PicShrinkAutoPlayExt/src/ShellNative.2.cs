@@ -30,7 +30,7 @@ internal static partial class ShellNative
     public static extern uint RegisterClipboardFormatW([MarshalAs(UnmanagedType.LPWStr)] string format);
 
     [DllImport("shlwapi.dll", CharSet = CharSet.Auto)]
-    public static extern Int32 StrRetToBSTR(ref StrRet strRet, IntPtr pidl, [Out] out StringBuilder name);
+    public static extern Int32 StrRetToBSTR(ref StrRet strRet, IntPtr pidl, [Out, MarshalAs(UnmanagedType.BStr)] out string name);
 
     [DllImport("shell32")]
     public static extern Int32 SHBindToParent(IntPtr pidl, [In, MarshalAs(UnmanagedType.LPStruct)] Guid riid, [Out] out IntPtr ppv, [Out] out IntPtr ppidlLast);

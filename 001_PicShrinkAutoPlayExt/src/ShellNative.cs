@@ -12,16 +12,16 @@ internal static partial class ShellNative
     internal interface IDropTarget//UCOMIDropTarget
     {
         [PreserveSig]
-        int DragEnter([In] IntPtr pDataObj, [In] UInt64 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt64 pdwEffect);
+        int DragEnter([In] IntPtr pDataObj, [In] UInt32 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt32 pdwEffect);
 
         [PreserveSig]
-        int DragOver([In] UInt64 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt64 pdwEffect);
+        int DragOver([In] UInt32 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt32 pdwEffect);
 
         [PreserveSig]
         int DragLeave();
 
         [PreserveSig]
-        int Drop([In] IntPtr pDataObj, [In] UInt64 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt64 pdwEffect);
+        int Drop([In] IntPtr pDataObj, [In] UInt32 grfKeyState, [In] DropPoint pt, [In][Out] ref UInt32 pdwEffect);
     }
 
     /// <summary>

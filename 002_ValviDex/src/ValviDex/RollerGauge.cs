@@ -265,6 +265,11 @@ namespace ValviDex
 			int num = point.X - _trackKnob.X;
 			int num2 = point.Y - _trackKnob.Y;
 			double num3 = Math.Sqrt(Math.Pow(num, 2.0) + Math.Pow(num2, 2.0));
+			// The centre itself has no direction, so it leaves the knob and the value as they are.
+			if (num3 == 0.0)
+			{
+				return;
+			}
 			double num4 = (double)num / num3;
 			double num5 = (double)num2 / num3;
 			double val = (double)_trackKnob.X + (double)_arrowKnob.Radius * num4;
@@ -281,9 +286,9 @@ namespace ValviDex
 			_knobKnob.Y = (int)val2;
 			Invalidate();
 			// num5 is the sine of the pointer angle, so -1 gives 100, 0 gives 50 and 1 gives 0.
-			// The field is written directly, so the setter's range check and UpdateViewByValue do
-			// not run here.
-			int num6 = (int)Math.Round(50.0 - 50.0 * num5, MidpointRounding.AwayFromZero);
+			// The field is written directly, so the value is clamped into the range here, and
+			// UpdateViewByValue does not run.
+			int num6 = CorrectValue((int)Math.Round(50.0 - 50.0 * num5, MidpointRounding.AwayFromZero));
 			if (num6 != _value)
 			{
 				_value = num6;
@@ -454,6 +459,13 @@ namespace ValviDex
 			if (disposing && components != null)
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				// A pending timer would raise ValueChanged on a disposed control.
+				StopValueChangeTimer();
+				_arrowImage.Dispose();
+				_knobImage.Dispose();
 			}
 			base.Dispose(disposing);
 		}

@@ -18,14 +18,14 @@ namespace ValviDex.PicShrinkAutoPlayExt
 
         #region IDropTarget Members
 
-        int ShellNative.IDropTarget.DragEnter(IntPtr pDataObject, UInt64 grfKeyState, ShellNative.DropPoint pt, ref UInt64 pdwEffect)
+        int ShellNative.IDropTarget.DragEnter(IntPtr pDataObject, UInt32 grfKeyState, ShellNative.DropPoint pt, ref UInt32 pdwEffect)
         {
             // Tell the OLE drag and drop manager that we are interested in performing the drop operation.
             pdwEffect = 1; // DROPEFFECT_COPY
             return 0;
         }
 
-        int ShellNative.IDropTarget.DragOver(UInt64 grfKeyState, ShellNative.DropPoint pt, ref UInt64 pdwEffect)
+        int ShellNative.IDropTarget.DragOver(UInt32 grfKeyState, ShellNative.DropPoint pt, ref UInt32 pdwEffect)
         {
             // Tell the OLE drag and drop manager that we are interested in performing the drop operation.
             pdwEffect = 1; // DROPEFFECT_COPY
@@ -37,7 +37,7 @@ namespace ValviDex.PicShrinkAutoPlayExt
             return 0;
         }
 
-        int ShellNative.IDropTarget.Drop(IntPtr pDataObject, UInt64 grfKeyState, ShellNative.DropPoint pt, ref UInt64 pdwEffect)
+        int ShellNative.IDropTarget.Drop(IntPtr pDataObject, UInt32 grfKeyState, ShellNative.DropPoint pt, ref UInt32 pdwEffect)
         {
             Int32 hResult = 0;
 
@@ -68,6 +68,7 @@ namespace ValviDex.PicShrinkAutoPlayExt
                         ShellNative.DragQueryFile(drop_list, c, buffer, (uint)buffer.Capacity + 1);
                         files[c] = buffer.ToString();
                     }
+                    ShellNative.ReleaseStgMedium(ref medium);
                     OnArrival(files);
                 }
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pDataObj);
@@ -149,10 +150,11 @@ namespace ValviDex.PicShrinkAutoPlayExt
                         hResult = (int)shell.GetDisplayNameOf(childpidl, ShellNative.SHGDN.SHGDN_FORPARSING, out nameRet);
                         if (0 == hResult)
                         {
-                            System.Text.StringBuilder sFilePath = new System.Text.StringBuilder();
+                            string sFilePath;
                             hResult = ShellNative.StrRetToBSTR(ref nameRet, childpidl, out sFilePath);
                         }
                         Marshal.FinalReleaseComObject(shell);
+                        Marshal.Release(shellfolder);
                     }
                     ShellNative.ILFree(pidlItem.GetPidl());
                 }
