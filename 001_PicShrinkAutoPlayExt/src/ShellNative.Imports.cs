@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using Microsoft.Win32;
-using System.Security;
-using System.Resources;
 
 
 internal static partial class ShellNative

@@ -1,11 +1,7 @@
 using System;
 using System.Text;
-using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
-using System.Resources;
-using Constants = ValviDex.PicShrinkAutoPlayExt.Constants;
-using System.Reflection;
 using Microsoft.Win32;
 using System.Diagnostics;
 
