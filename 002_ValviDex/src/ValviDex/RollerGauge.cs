@@ -22,8 +22,8 @@ namespace ValviDex
 	public class RollerGauge : UserControl
 	{
 		/// <summary>
-		/// Holds a centre point and a radius. _trackKnob is the gauge centre, only the Radius of
-		/// _arrowKnob is used (as the orbit radius), and _knobKnob is the knob's current centre.
+		/// Holds a centre point and a radius. _gauge is the gauge centre, only the Radius of
+		/// _orbit is used, and _knob is the knob's current centre.
 		/// </summary>
 		private sealed class Thumb
 		{
@@ -69,15 +69,15 @@ namespace ValviDex
 
 		private int _value;
 
-		private Image _arrowImage;
+		private Image _gaugeImage;
 
 		private Image _knobImage;
 
-		private Thumb _trackKnob;
+		private Thumb _gauge;
 
-		private Thumb _knobKnob;
+		private Thumb _knob;
 
-		private Thumb _arrowKnob;
+		private Thumb _orbit;
 
 		private EventHandler _valueChanged;
 
@@ -113,7 +113,7 @@ namespace ValviDex
 		{
 			InitializeComponent();
 			// This must run before InitializeDataMembers, which reads the widths of both images.
-			LoadArrowImage();
+			LoadImages();
 			InitializeDataMembers();
 		}
 
@@ -184,17 +184,17 @@ namespace ValviDex
 			return stringBuilder.ToString();
 		}
 
-		private void LoadArrowImage()
+		private void LoadImages()
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
 			// These are manifest resource names, so each must match an embedded resource in this
 			// assembly. If a load fails, a message box is shown and the image field stays unset.
-			string manifestResourceName = "ValviDex.RollerGauge.Gauge.png";
-			string manifestResourceName2 = "ValviDex.RollerGauge.Knob.png";
+			string gaugeResourceName = "ValviDex.RollerGauge.Gauge.png";
+			string knobResourceName = "ValviDex.RollerGauge.Knob.png";
 			try
 			{
-				_arrowImage = Image.FromStream(executingAssembly.GetManifestResourceStream(manifestResourceName));
-				_knobImage = Image.FromStream(executingAssembly.GetManifestResourceStream(manifestResourceName2));
+				_gaugeImage = Image.FromStream(executingAssembly.GetManifestResourceStream(gaugeResourceName));
+				_knobImage = Image.FromStream(executingAssembly.GetManifestResourceStream(knobResourceName));
 			}
 			catch (Exception ex)
 			{
@@ -211,14 +211,14 @@ namespace ValviDex
 			_maximum = _defaultMaximum;
 			_value = _defaultValue;
 			Text = "RollerGauge";
-			_trackKnob = new Thumb(_arrowImage.Width / 2)
+			_gauge = new Thumb(_gaugeImage.Width / 2)
 			{
-				X = _arrowImage.Width / 2,
-				Y = _arrowImage.Height / 2
+				X = _gaugeImage.Width / 2,
+				Y = _gaugeImage.Height / 2
 			};
 			// The orbit radius keeps the knob inside the gauge face. For example, with a 130-wide
 			// gauge and a 20-wide knob: 65 - 20 + 20/4 = 50.
-			_arrowKnob = new Thumb(_trackKnob.Radius - _knobImage.Width + _knobImage.Width / 4)
+			_orbit = new Thumb(_gauge.Radius - _knobImage.Width + _knobImage.Width / 4)
 			{
 				X = -1,
 				Y = -1
@@ -247,51 +247,52 @@ namespace ValviDex
 			// The angle is 270 + 1.8 degrees per unit, and Y is negated because screen Y grows
 			// downward. Value 0 gives 270° (bottom), 50 gives 360° (right) and 100 gives 450°
 			// (top).
-			double num = Math.Cos((1.8 * (double)Value + 270.0) * Math.PI / 180.0);
-			double num2 = Math.Sin(-(1.8 * (double)Value + 270.0) * Math.PI / 180.0);
-			_knobKnob = new Thumb(_knobImage.Width / 2)
+			double cosine = Math.Cos((1.8 * (double)Value + 270.0) * Math.PI / 180.0);
+			double sine = Math.Sin(-(1.8 * (double)Value + 270.0) * Math.PI / 180.0);
+			_knob = new Thumb(_knobImage.Width / 2)
 			{
-				X = _trackKnob.X + (int)((double)_arrowKnob.Radius * num),
-				Y = _trackKnob.Y + (int)((double)_arrowKnob.Radius * num2)
+				X = _gauge.X + (int)((double)_orbit.Radius * cosine),
+				Y = _gauge.Y + (int)((double)_orbit.Radius * sine)
 			};
 		}
 
 		/// <summary>
-		/// Projects the pointer onto the orbit circle through its unit direction (num4, num5) from
-		/// the gauge centre.
+		/// Projects the pointer onto the orbit circle through its unit direction (directionX,
+		/// directionY) from the gauge centre.
 		/// </summary>
 		private void UpdateViewByMouseLocation(Point point)
 		{
-			int num = point.X - _trackKnob.X;
-			int num2 = point.Y - _trackKnob.Y;
-			double num3 = Math.Sqrt(Math.Pow(num, 2.0) + Math.Pow(num2, 2.0));
+			int dx = point.X - _gauge.X;
+			int dy = point.Y - _gauge.Y;
+			double distance = Math.Sqrt(Math.Pow(dx, 2.0) + Math.Pow(dy, 2.0));
 			// The centre itself has no direction, so it leaves the knob and the value as they are.
-			if (num3 == 0.0)
+			if (distance == 0.0)
 			{
 				return;
 			}
-			double num4 = (double)num / num3;
-			double num5 = (double)num2 / num3;
-			double val = (double)_trackKnob.X + (double)_arrowKnob.Radius * num4;
-			double val2 = (double)_trackKnob.Y + (double)_arrowKnob.Radius * num5;
-			// On the left half, the knob snaps to the top or bottom of the arc. num5 becomes -1 or
-			// 1 by sign, giving 100 or 0.
-			if (val < (double)_trackKnob.X)
+			double directionX = (double)dx / distance;
+			double directionY = (double)dy / distance;
+			double knobX = (double)_gauge.X + (double)_orbit.Radius * directionX;
+			double knobY = (double)_gauge.Y + (double)_orbit.Radius * directionY;
+			// On the left half, the knob snaps to the top or bottom of the arc. directionY becomes
+			// -1 or 1 by sign, giving 100 or 0.
+			if (knobX < (double)_gauge.X)
 			{
-				num5 = ((!(num5 >= 0.0)) ? (-1.0) : 1.0);
-				val = _trackKnob.X;
-				val2 = (double)_trackKnob.Y + (double)_arrowKnob.Radius * num5;
+				directionY = ((!(directionY >= 0.0)) ? (-1.0) : 1.0);
+				knobX = _gauge.X;
+				knobY = (double)_gauge.Y + (double)_orbit.Radius * directionY;
 			}
-			_knobKnob.X = (int)val;
-			_knobKnob.Y = (int)val2;
+			_knob.X = (int)knobX;
+			_knob.Y = (int)knobY;
 			Invalidate();
-			// num5 is the sine of the pointer angle, so -1 gives 100, 0 gives 50 and 1 gives 0.
+			// directionY is the sine of the pointer angle, so -1 gives 100, 0 gives 50 and 1 gives
+			// 0.
 			// The field is written directly, so the value is clamped into the range here, and
 			// UpdateViewByValue does not run.
-			int num6 = CorrectValue((int)Math.Round(50.0 - 50.0 * num5, MidpointRounding.AwayFromZero));
-			if (num6 != _value)
+			int newValue = CorrectValue((int)Math.Round(50.0 - 50.0 * directionY, MidpointRounding.AwayFromZero));
+			if (newValue != _value)
 			{
-				_value = num6;
+				_value = newValue;
 				// Restarting the timer debounces a drag, so only the last value within 100 ms
 				// produces an event.
 				StopValueChangeTimer();
@@ -427,9 +428,9 @@ namespace ValviDex
 
 		protected override void OnPaint(PaintEventArgs pe)
 		{
-			pe.Graphics.DrawImage(_arrowImage, 0, 0);
-			// Offsetting by the radius centres the knob image on _knobKnob's point.
-			pe.Graphics.DrawImage(_knobImage, _knobKnob.X - _knobKnob.Radius, _knobKnob.Y - _knobKnob.Radius);
+			pe.Graphics.DrawImage(_gaugeImage, 0, 0);
+			// Offsetting by the radius centres the knob image on _knob's point.
+			pe.Graphics.DrawImage(_knobImage, _knob.X - _knob.Radius, _knob.Y - _knob.Radius);
 		}
 
 		private void RollerGauge_MouseMove(object sender, MouseEventArgs e)
@@ -441,7 +442,7 @@ namespace ValviDex
 			UpdateViewByMouseLocation(e.Location);
 		}
 
-		private void Knob_MouseDown(object sender, MouseEventArgs e)
+		private void RollerGauge_MouseDown(object sender, MouseEventArgs e)
 		{
 			// Running the move handler on a press makes a left click jump the knob at once.
 			RollerGauge_MouseMove(sender, e);
@@ -464,7 +465,7 @@ namespace ValviDex
 			{
 				// A pending timer would raise ValueChanged on a disposed control.
 				StopValueChangeTimer();
-				_arrowImage.Dispose();
+				_gaugeImage.Dispose();
 				_knobImage.Dispose();
 			}
 			base.Dispose(disposing);
@@ -481,7 +482,7 @@ namespace ValviDex
 			base.Name = "RollerGauge";
 			base.Size = new Size(130, 130);
 			MouseMove += RollerGauge_MouseMove;
-			MouseDown += Knob_MouseDown;
+			MouseDown += RollerGauge_MouseDown;
 			ResumeLayout(false);
 		}
 
