@@ -237,9 +237,7 @@ namespace ValviDex
 			double y = location.Y - center.Y;
 			double x2 = Math.Pow(x, 2.0);
 			double y2 = Math.Pow(y, 2.0);
-			double num = x2 + y2;
-			double num2 = Math.Sqrt(num);
-			return num2 < (double)radius;
+			return Math.Sqrt(x2 + y2) < radius;
 		}
 
 		private void UpdateViewByValue()
@@ -247,12 +245,12 @@ namespace ValviDex
 			// The angle is 270 + 1.8 degrees per unit, and Y is negated because screen Y grows
 			// downward. Value 0 gives 270° (bottom), 50 gives 360° (right) and 100 gives 450°
 			// (top).
-			double cosine = Math.Cos((1.8 * (double)Value + 270.0) * Math.PI / 180.0);
-			double sine = Math.Sin(-(1.8 * (double)Value + 270.0) * Math.PI / 180.0);
+			double cosine = Math.Cos((1.8 * Value + 270.0) * Math.PI / 180.0);
+			double sine = Math.Sin(-(1.8 * Value + 270.0) * Math.PI / 180.0);
 			_knob = new Thumb(_knobImage.Width / 2)
 			{
-				X = _gauge.X + (int)((double)_orbit.Radius * cosine),
-				Y = _gauge.Y + (int)((double)_orbit.Radius * sine)
+				X = _gauge.X + (int)(_orbit.Radius * cosine),
+				Y = _gauge.Y + (int)(_orbit.Radius * sine)
 			};
 		}
 
@@ -270,17 +268,17 @@ namespace ValviDex
 			{
 				return;
 			}
-			double directionX = (double)dx / distance;
-			double directionY = (double)dy / distance;
-			double knobX = (double)_gauge.X + (double)_orbit.Radius * directionX;
-			double knobY = (double)_gauge.Y + (double)_orbit.Radius * directionY;
+			double directionX = dx / distance;
+			double directionY = dy / distance;
+			double knobX = _gauge.X + _orbit.Radius * directionX;
+			double knobY = _gauge.Y + _orbit.Radius * directionY;
 			// On the left half, the knob snaps to the top or bottom of the arc. directionY becomes
 			// -1 or 1 by sign, giving 100 or 0.
-			if (knobX < (double)_gauge.X)
+			if (knobX < _gauge.X)
 			{
-				directionY = ((!(directionY >= 0.0)) ? (-1.0) : 1.0);
+				directionY = directionY >= 0.0 ? 1.0 : -1.0;
 				knobX = _gauge.X;
-				knobY = (double)_gauge.Y + (double)_orbit.Radius * directionY;
+				knobY = _gauge.Y + _orbit.Radius * directionY;
 			}
 			_knob.X = (int)knobX;
 			_knob.Y = (int)knobY;
@@ -318,8 +316,8 @@ namespace ValviDex
 		{
 			if (_valueChangeTimer == null)
 			{
-				// Due time 100 ms and period -1 make the timer fire once.
-				_valueChangeTimer = new System.Threading.Timer(ProcessValueChange, null, 100, -1);
+				// Due time 100 ms and an infinite period make the timer fire once.
+				_valueChangeTimer = new System.Threading.Timer(ProcessValueChange, null, 100, Timeout.Infinite);
 			}
 		}
 
@@ -420,8 +418,7 @@ namespace ValviDex
 		/// </summary>
 		protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
 		{
-			Size defaultSize = _defaultSize;
-			width = defaultSize.Width;
+			width = _defaultSize.Width;
 			height = _defaultSize.Height;
 			base.SetBoundsCore(x, y, width, height, specified);
 		}
@@ -480,7 +477,7 @@ namespace ValviDex
 			base.AutoScaleMode = AutoScaleMode.None;
 			base.DoubleBuffered = true;
 			base.Name = "RollerGauge";
-			base.Size = new Size(130, 130);
+			base.Size = _defaultSize;
 			MouseMove += RollerGauge_MouseMove;
 			MouseDown += RollerGauge_MouseDown;
 			ResumeLayout(false);

@@ -125,8 +125,8 @@ namespace ValviDex.PicShrinkAutoPlayExt
             // Iterate through all the pidls in the PIDLLIST
             for (int i = 1; i <= cidlist; i++)
             {
-                IntPtr pidlFolder = (IntPtr)pidlList.GetParentFolder();
-                IntPtr pidl = (IntPtr)pidlList.GetItem(i);
+                IntPtr pidlFolder = pidlList.GetParentFolder();
+                IntPtr pidl = pidlList.GetItem(i);
 
                 PidlHandle pidlItem = (PidlHandle)ShellNative.ILCombine(pidlFolder, pidl);
                 if (!pidlItem.IsNull())
